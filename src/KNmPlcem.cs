@@ -74,8 +74,10 @@ namespace KNmPlcemBD
         }
 
         /// <summary>
-        /// Retries once after re-login on CommunicationException or TimeoutException; a second
-        /// failure inside the catch propagates unwrapped, not as COMException.
+        /// Retries once after re-login on CommunicationException. On TimeoutException it reconnects
+        /// and logs in again but reports the timeout instead of resending, as the server may
+        /// already have applied the delta. A second failure inside the catch propagates unwrapped,
+        /// not as COMException.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -102,14 +104,10 @@ namespace KNmPlcemBD
                 else
                     return varReturn2;
             }
-            catch (TimeoutException)
+            catch (TimeoutException tx)
             {
                 this.InicializaServer();
-                Object varReturn3 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (varReturn3 == null)
-                    return System.DBNull.Value;
-                else
-                    return varReturn3;
+                throw new COMException(tx.GetType().FullName + Message);
             }
             catch (Exception exg)
             {
@@ -494,8 +492,10 @@ namespace KNmPlcemBD
             }
         }
         /// <summary>
-        /// Retries once after re-login on transport failure or timeout; pDataIN is cast again in
-        /// each branch because the try-scoped local is not visible there.
+        /// Retries once after re-login on transport failure. On timeout it reconnects and logs in
+        /// again but reports the timeout instead of resending, as the server may still complete the
+        /// statement. pDataIN is cast again in the retry because the try-scoped local is not
+        /// visible there.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT,out string pStError)
         {
@@ -520,14 +520,10 @@ namespace KNmPlcemBD
                 pDataOUT = pDataOUT_out;
                 return intReturn;
             }
-            catch (TimeoutException)
+            catch (TimeoutException tx)
             {
                 this.InicializaServer();
-                Object[] pDataIN_temp = (Object[])pDataIN;
-                Object[] pDataOUT_out;
-                Int32 intReturn = com.EjecutarSQL(pDataIN_temp, out pDataOUT_out, out pStError);
-                pDataOUT = pDataOUT_out;
-                return intReturn;
+                throw new COMException(tx.GetType().FullName + "  " + Message);
             }
             catch (Exception exg)
             {

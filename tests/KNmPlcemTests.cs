@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using KNmPlcemBD;
@@ -59,6 +60,22 @@ public class KNmPlcemTests : IDisposable
         Sql(client, "CREATE TABLE " + name + " (id INTEGER, nombre TEXT)");
         Sql(client, "INSERT INTO " + name + " VALUES (@p1, @p2), (@p3, @p4)", 1, "uno", 2, null);
         return name;
+    }
+
+    // A table whose inserts keep the server busy for a while, and a client that gives up on a reply long before.
+    string SlowTable(KNmPlcem client)
+    {
+        string name = Table(client);
+        Sql(client, "CREATE TABLE n" + name + " AS WITH RECURSIVE c(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM c WHERE x < 400) SELECT x FROM c");
+        Sql(client, "CREATE TRIGGER s" + name + " AFTER INSERT ON " + name + " BEGIN SELECT count(*) FROM n" + name + " a, n" + name + " b, n" + name + " c; END");
+        return name;
+    }
+
+    KNmPlcem Impatient()
+    {
+        KNmPlcem client = Client();
+        ((IContextChannel)typeof(KNmPlcem).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client)).OperationTimeout = TimeSpan.FromSeconds(0.1);
+        return client;
     }
 
     [Fact]
@@ -134,6 +151,12 @@ public class KNmPlcemTests : IDisposable
         KNmPlcem client = Client();
         object[] rows = Sql(client, "SELECT nombre FROM " + Table(client) + " WHERE id = @p1", 1);
         Assert.Equal(new object[] { new object[] { "uno" } }, rows);
+
+        string slow = SlowTable(client);
+        KNmPlcem impatient = Impatient();
+        COMException ex = Assert.Throws<COMException>(() => impatient.EjecutarSQL(new object[] { "INSERT INTO " + slow + " VALUES (3, 'tres')" }, out dataOut, out error));
+        Assert.EndsWith(Inactivity, ex.Message);
+        Assert.Equal(new object[] { 1L }, (object[])Sql(client, "SELECT count(*) FROM " + slow + " WHERE id = 3")[0]);
     }
 
     [Fact]
@@ -210,6 +233,12 @@ public class KNmPlcemTests : IDisposable
         Assert.Equal(1, count);
         Assert.Single((object[])refused);
         Assert.Equal(new object[] { 2L }, (object[])Sql(client, "SELECT count(*) FROM " + table + " WHERE id > 2")[0]);
+
+        string slow = SlowTable(client);
+        KNmPlcem impatient = Impatient();
+        COMException ex = Assert.Throws<COMException>(() => impatient.AS_ApplyUpdates(slow, new object[] { new object[] { 3, "tres" } }, -1, out count, ref owner));
+        Assert.EndsWith(Inactivity, ex.Message);
+        Assert.Equal(new object[] { 1L }, (object[])Sql(client, "SELECT count(*) FROM " + slow + " WHERE id = 3")[0]);
     }
 
     [Fact]
@@ -232,6 +261,8 @@ public class KNmPlcemTests : IDisposable
         {
             object param = DBNull.Value;
             Assert.Equal(new object[0], records.AS_GetRecords("salidas", 0, out count, 0, "", ref param, ref owner));
+            // Mono reports the dropped session as a timeout, which EjecutarSQL reports after logging in again instead of resending.
+            Assert.EndsWith(Inactivity, Assert.Throws<COMException>(() => Sql(sql, "SELECT @p1", "ana")).Message);
             Assert.Equal(new object[] { new object[] { "ana" } }, Sql(sql, "SELECT @p1", "ana"));
             COMException ex = Assert.Throws<COMException>(() => generic.Generic(new object[0], out dataOut));
             Assert.EndsWith(Inactivity, ex.Message);
