@@ -18,6 +18,9 @@ public class KNmPlcemTests : IDisposable
     string error;
     int count;
     List<KNmPlcem> clients = new List<KNmPlcem>();
+    static readonly List<IContextChannel> TimedOut = new List<IContextChannel>();
+    static readonly string TimeoutAddress = FreeAddress();
+    static readonly ServiceHost TimeoutHost = AppServer.AppServer.Start(TimeoutAddress, "gateway");
 
     static string FreeAddress()
     {
@@ -62,7 +65,7 @@ public class KNmPlcemTests : IDisposable
         return name;
     }
 
-    // A table whose inserts keep the server busy for a while, and a client that gives up on a reply long before.
+    // A table whose inserts keep the server busy for a while.
     string SlowTable(KNmPlcem client)
     {
         string name = Table(client);
@@ -71,10 +74,15 @@ public class KNmPlcemTests : IDisposable
         return name;
     }
 
+    // A client that gives up on a reply long before the server is done. Mono's host keeps the session of a client that
+    // left with a reply unread, and later takes a new client on the same port for it: these clients have a host of their
+    // own, and the channel that KNmPlcem leaves open after the timeout is kept from the collector.
     KNmPlcem Impatient()
     {
-        KNmPlcem client = Client();
-        ((IContextChannel)typeof(KNmPlcem).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client)).OperationTimeout = TimeSpan.FromSeconds(0.1);
+        KNmPlcem client = Client(TimeoutAddress);
+        IContextChannel channel = (IContextChannel)typeof(KNmPlcem).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+        channel.OperationTimeout = TimeSpan.FromSeconds(0.1);
+        TimedOut.Add(channel);
         return client;
     }
 
@@ -154,8 +162,7 @@ public class KNmPlcemTests : IDisposable
 
         string slow = SlowTable(client);
         KNmPlcem impatient = Impatient();
-        COMException ex = Assert.Throws<COMException>(() => impatient.EjecutarSQL(new object[] { "INSERT INTO " + slow + " VALUES (3, 'tres')" }, out dataOut, out error));
-        Assert.EndsWith(Inactivity, ex.Message);
+        Assert.EndsWith(Inactivity, Assert.Throws<COMException>(() => impatient.EjecutarSQL(new object[] { "INSERT INTO " + slow + " VALUES (3, 'tres')" }, out dataOut, out error)).Message);
         Assert.Equal(new object[] { 1L }, (object[])Sql(client, "SELECT count(*) FROM " + slow + " WHERE id = 3")[0]);
     }
 
@@ -236,8 +243,7 @@ public class KNmPlcemTests : IDisposable
 
         string slow = SlowTable(client);
         KNmPlcem impatient = Impatient();
-        COMException ex = Assert.Throws<COMException>(() => impatient.AS_ApplyUpdates(slow, new object[] { new object[] { 3, "tres" } }, -1, out count, ref owner));
-        Assert.EndsWith(Inactivity, ex.Message);
+        Assert.EndsWith(Inactivity, Assert.Throws<COMException>(() => impatient.AS_ApplyUpdates(slow, new object[] { new object[] { 3, "tres" } }, -1, out count, ref owner)).Message);
         Assert.Equal(new object[] { 1L }, (object[])Sql(client, "SELECT count(*) FROM " + slow + " WHERE id = 3")[0]);
     }
 
@@ -255,7 +261,8 @@ public class KNmPlcemTests : IDisposable
         string address = FreeAddress();
         ServiceHost host = AppServer.AppServer.Start(address, "gateway");
         KNmPlcem records = Client(address), sql = Client(address), generic = Client(address), login = Client(address);
-        host.Abort();
+        // Closed rather than aborted: Mono's listener, aborted, may start accepting again on a stopped socket and end the process.
+        host.Close();
         host = AppServer.AppServer.Start(address, "gateway");
         try
         {
