@@ -10,7 +10,7 @@ namespace KNmPlcemBD
         /// <summary>
         /// Must be called before any other member; it creates the channel that every call uses.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string hostPort, string serviceName);
 
         // Methods_Connect
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);

@@ -32,8 +32,8 @@ namespace KNmPlcemBD
         Object g_data_in;
         Object g_data_out;
         String g_Txterror;
-        String g_valueA;
-        String g_valueB;
+        String g_hostPort;
+        String g_serviceName;
 
         #region Metodos()
 
@@ -48,7 +48,7 @@ namespace KNmPlcemBD
         /// </summary>
         private void InicializaServer()
         {
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_hostPort, g_serviceName);
             // A failed login here returns 0 with the error text instead of throwing, so only the
             // value 1 aborts; the retried call then runs on whatever session state resulted.
             Int32 g_intnroError = (Int32)ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
@@ -62,11 +62,11 @@ namespace KNmPlcemBD
         /// Replaces the channel without closing the previous one, and remembers both values for
         /// later reconnects.
         /// </summary>
-        public void Set_Appserver(String valueA, String valueB)
+        public void Set_Appserver(String hostPort, String serviceName)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
-            com = new ServiceWrapper<IProgramGatewayService>(valueA, valueB).Channel;
+            this.g_hostPort = hostPort;
+            this.g_serviceName = serviceName;
+            com = new ServiceWrapper<IProgramGatewayService>(hostPort, serviceName).Channel;
         }
 
         private void OnChannelFaulted(Object sender, EventArgs e)

@@ -8,16 +8,16 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens a session channel to the service valueB on the application server valueA (host:port).
+    /// Opens a session channel to the service serviceName on the application server at hostPort (host:port).
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel;
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string hostPort, string serviceName)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+                new EndpointAddress("net.tcp://" + hostPort + "/" + serviceName));
             KnownTypesBehavior.Apply(factory.Endpoint);
             Channel = factory.CreateChannel();
         }
