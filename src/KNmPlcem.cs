@@ -51,8 +51,8 @@ namespace KNmPlcemBD
             this.Set_Appserver(g_hostPort, g_serviceName);
             // A failed login here returns 0 with the error text instead of throwing, so only the
             // value 1 aborts; the retried call then runs on whatever session state resulted.
-            Int32 g_intnroError = (Int32)ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
-            if (g_intnroError == 1)
+            Int32 intNroError = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
+            if (intNroError == 1)
             {
                 throw new COMException(g_Txterror);
             }
@@ -141,9 +141,9 @@ namespace KNmPlcemBD
 
             try
             {
-                Object varRetrun = com.AS_GetRecords(ProviderName, Count, out  RecsOut, Options, CommandText, ref Params_temp, ref OwnerData);
+                Object varReturn = com.AS_GetRecords(ProviderName, Count, out  RecsOut, Options, CommandText, ref Params_temp, ref OwnerData);
                 Params = "";
-                return varRetrun;
+                return varReturn;
             }
             catch (FaultException ex)
             {
@@ -152,16 +152,16 @@ namespace KNmPlcemBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                Object varRetrun = com.AS_GetRecords(ProviderName, Count, out  RecsOut, Options, CommandText, ref Params_temp, ref OwnerData);
+                Object varReturn = com.AS_GetRecords(ProviderName, Count, out  RecsOut, Options, CommandText, ref Params_temp, ref OwnerData);
                 Params = "";
-                return varRetrun;
+                return varReturn;
             }
             catch (TimeoutException )
             {
                 this.InicializaServer();
-                Object varRetrun = com.AS_GetRecords(ProviderName, Count, out  RecsOut, Options, CommandText, ref Params_temp, ref OwnerData);
+                Object varReturn = com.AS_GetRecords(ProviderName, Count, out  RecsOut, Options, CommandText, ref Params_temp, ref OwnerData);
                 Params = "";
-                return varRetrun;
+                return varReturn;
             }
             catch (Exception exg)
             {
