@@ -129,9 +129,8 @@ namespace KNmPlcemBD
 
             Object[] Params_temp;
 
-            // The second test is always true once the first is; any non-array value, including
-            // null, is wrapped in a one-element array.
-            if ((Params is Object[]) & !(Params is System.DBNull))
+            // Any non-array value, including null, is wrapped in a one-element array.
+            if (Params is Object[])
                 Params_temp = (Object[])Params;
             else
             {
@@ -393,8 +392,7 @@ namespace KNmPlcemBD
         {
             try
             {
-                DateTime varReturn = com.BuscarFechaServidor();
-                return varReturn;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException ex)
             {
@@ -455,8 +453,7 @@ namespace KNmPlcemBD
             try
             {
                 Object[] pDataIN_temp = (Object[])pDataIN;
-                Int32 intReturn= com.GenerarRMT(pDataIN_temp);
-            return intReturn;
+                return com.GenerarRMT(pDataIN_temp);
 			}
             catch (FaultException ex)
             {
